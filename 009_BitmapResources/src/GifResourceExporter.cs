@@ -11,7 +11,7 @@ namespace BitmapResources
         static void Main(string[] args)
         {
             // Resolved against the working directory, not the executable's folder.
-            Image image = Image.FromFile(@"..\..\msdn.gif");
+            Image image = Image.FromFile(@"../../msdn.gif");
             ResXResourceWriter resx = new ResXResourceWriter("BitmapResources.resx");
 
             resx.AddResource("msdn.gif", image);

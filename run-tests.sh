@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Installs what is missing from Debian's packages, builds every project and runs all tests.
+set -euo pipefail
+cd "$(dirname "$0")"
+packages="mono-complete"
+missing=""
+for p in $packages; do
+	dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+	apt-get update -qq
+	DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
+fi
+export MONO_IOMAP=all
+dotnet test Lansara.sln
