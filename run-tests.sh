@@ -12,4 +12,5 @@ if [ -n "$missing" ]; then
 	DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
 fi
 export MONO_IOMAP=all
-dotnet test Lansara.sln
+dotnet build Lansara.sln
+dotnet test Lansara.sln --no-build
