@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Installs what is missing from Debian's packages, builds every project and runs all tests.
+# Installs what is missing from Debian's packages, builds every project, starts the services
+# (start-services.sh) and runs all tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete"
+packages="mono-complete mono-fastcgi-server4 nginx postgresql"
 missing=""
 for p in $packages; do
 	dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
@@ -13,4 +14,5 @@ if [ -n "$missing" ]; then
 fi
 export MONO_IOMAP=all
 dotnet build Lansara.sln
+bash start-services.sh
 dotnet test Lansara.sln --no-build

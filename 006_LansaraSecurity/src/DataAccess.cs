@@ -13,6 +13,7 @@ namespace Lansara.Security
 		public System.Data.SqlClient.SqlCommand login;
 		public System.Data.SqlClient.SqlCommand logout;
 		public System.Data.SqlClient.SqlCommand createAccount;
+		public System.Data.SqlClient.SqlCommand getAttributes;
 	
 		public DataAccess(IContainer container)
 		{
@@ -42,6 +43,7 @@ namespace Lansara.Security
 			this.login = new System.Data.SqlClient.SqlCommand();
 			this.logout = new System.Data.SqlClient.SqlCommand();
 			this.createAccount = new System.Data.SqlClient.SqlCommand();
+			this.getAttributes = new System.Data.SqlClient.SqlCommand();
 			// 
 			// sqlConnection1
 			// 
@@ -77,6 +79,14 @@ namespace Lansara.Security
 			this.createAccount.Parameters.Add(new System.Data.SqlClient.SqlParameter("@Email", System.Data.SqlDbType.NVarChar, 100));
 			this.createAccount.Parameters.Add(new System.Data.SqlClient.SqlParameter("@PreferredLanguageId", System.Data.SqlDbType.NVarChar, 100));
 			this.createAccount.Parameters.Add(new System.Data.SqlClient.SqlParameter("@LanguageId", System.Data.SqlDbType.NVarChar, 100));
+			// 
+			// getAttributes
+			// 
+			this.getAttributes.CommandText = "dbo.[GetAttributes]";
+			this.getAttributes.CommandType = System.Data.CommandType.StoredProcedure;
+			this.getAttributes.Connection = this.sqlConnection1;
+			this.getAttributes.Parameters.Add(new System.Data.SqlClient.SqlParameter("@RETURN_VALUE", System.Data.SqlDbType.Int, 4, System.Data.ParameterDirection.ReturnValue, false, ((byte)(10)), ((byte)(0)), "", System.Data.DataRowVersion.Current, null));
+			this.getAttributes.Parameters.Add(new System.Data.SqlClient.SqlParameter("@UserName", System.Data.SqlDbType.NVarChar, 100));
 		}
 		
 		#endregion

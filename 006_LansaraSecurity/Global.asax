@@ -1,0 +1,1 @@
+<%@ Application Inherits="Lansara.Security.WebServices.Global" %>
