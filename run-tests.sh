@@ -3,7 +3,7 @@
 # (start-services.sh) and runs all tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete mono-fastcgi-server4 nginx postgresql"
+packages="mono-complete mono-fastcgi-server4 nginx postgresql xvfb"
 missing=""
 for p in $packages; do
 	dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
@@ -13,6 +13,10 @@ if [ -n "$missing" ]; then
 	DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $missing
 fi
 export MONO_IOMAP=all
+if [ -z "${DISPLAY:-}" ]; then
+	Xvfb :99 -screen 0 1024x768x24 >/dev/null 2>&1 &
+	export DISPLAY=:99
+fi
 dotnet build Lansara.sln
 bash start-services.sh
 dotnet test Lansara.sln --no-build
