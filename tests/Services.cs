@@ -19,6 +19,7 @@ namespace Lansara.Tests
 	/// </summary>
 	static class Services
 	{
+		public const string Ads = "http://127.0.0.1:8090/ads/Banners.asmx";
 		public const string Storage = "http://127.0.0.1:8090/storage/ColdStorageWebService.asmx";
 
 		public static string NewAccount()

@@ -8,7 +8,7 @@ using System.Xml.Serialization;
 
 namespace Lansara.AdService
 {
-	[WebService(Namespace="http://www.banners.example/AdStorage/")]
+	[WebService(Namespace="http://www.adservice.example/Storage/")]
 	public class Banners : System.Web.Services.WebService
 	{
 		public Banners()

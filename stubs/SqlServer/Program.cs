@@ -6,7 +6,8 @@
 // How a call maps onto a PostgreSQL function (the procedures of all services follow it):
 // - The procedure "Name", "dbo.[Name]" or "dbo.Name", in any letter case, is the function name
 //   (lower case). A text command "Exec Name @A, @B" (sent by SqlClient through sp_executesql) calls
-//   the same function with the parameters it names.
+//   the same function with the parameters it names. Any other text runs in PostgreSQL as it is,
+//   each @Name in it taking that parameter's value.
 // - Input parameters are passed by name without the "@": @UserName becomes username => value.
 //   Output-only parameters and the return value are not passed.
 // - The function returns a table. Its column "return_value" is the return status (@RETURN_VALUE);
@@ -274,7 +275,14 @@ namespace SqlServerStandIn
 			}
 			try
 			{
-				using (NpgsqlCommand command = new NpgsqlCommand(text, Connection()))
+				NpgsqlCommand command = new NpgsqlCommand();
+				command.CommandText = Regex.Replace(text, @"@\w+", delegate(Match name)
+				{
+					command.Parameters.Add(ToNpgsql(parameters.Find(x => string.Equals(x.Name, name.Value, StringComparison.OrdinalIgnoreCase))));
+					return "$" + command.Parameters.Count;
+				});
+				command.Connection = Connection();
+				using (command)
 				using (NpgsqlDataReader reader = command.ExecuteReader())
 					Rows(reader, new HashSet<string>(), w, null);
 				Done(w, done, 0, 0);
