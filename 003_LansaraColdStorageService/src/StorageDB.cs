@@ -22,7 +22,7 @@ namespace Lansara.ColdStorageService
 		/// </summary>
 		const string LansaraPrefix = "Lansara";
 		
-		const string LansaraUri = "http://storage.example";
+		const string LansaraUri = "http://www.storage-vendor.example";
 		
 		/// <summary>
 		/// Used as the actor of every SoapException built here.

@@ -106,21 +106,25 @@ namespace Lansara.Windows.Forms.ColdStorage
 				return FileGenericIconIndex;
 		}
 
-		public int get_FileIconIndex(string filename)
+		[System.Runtime.CompilerServices.IndexerName("FileIconIndex")]
+		public int this[string filename]
 		{
-			int i=filename.LastIndexOf('.');
-			if(i>-1)
+			get
 			{
-				// The key keeps the dot and is case-sensitive: "a.tar.gz" gives ".gz", and ".TXT"
-				// is cached apart from ".txt".
-				string extension=filename.Substring(i);
-				if(!extensionIconIndex.ContainsKey(extension))
-					return AddFileIcon(extension);
+				int i=filename.LastIndexOf('.');
+				if(i>-1)
+				{
+					// The key keeps the dot and is case-sensitive: "a.tar.gz" gives ".gz", and ".TXT"
+					// is cached apart from ".txt".
+					string extension=filename.Substring(i);
+					if(!extensionIconIndex.ContainsKey(extension))
+						return AddFileIcon(extension);
+					else
+						return (int)extensionIconIndex[extension];
+				}
 				else
-					return (int)extensionIconIndex[extension];
+					return FileGenericIconIndex;
 			}
-			else
-				return FileGenericIconIndex;
 		}
 	}
 }

@@ -317,7 +317,7 @@ namespace SqlServerStandIn
 					for (int i = 0; i < arguments.Count; i++)
 					{
 						Param p = parameters.Find(x => string.Equals(x.Name, arguments[i][1], StringComparison.OrdinalIgnoreCase));
-						sql.Append((i > 0 ? ", " : "") + Clean(arguments[i][0]) + " => $" + (i + 1));
+						sql.Append((i > 0 ? ", " : "") + "\"" + Clean(arguments[i][0]) + "\" => $" + (i + 1));
 						command.Parameters.Add(ToNpgsql(p));
 					}
 					command.CommandText = sql.Append(")").ToString();
