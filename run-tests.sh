@@ -3,7 +3,7 @@
 # (start-services.sh) and runs all tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-packages="mono-complete mono-fastcgi-server4 nginx postgresql xvfb"
+packages="gcc mono-complete mono-fastcgi-server4 nginx postgresql xvfb"
 missing=""
 for p in $packages; do
 	dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"

@@ -55,6 +55,32 @@ namespace Lansara.Tests
 			timer.Start();
 		}
 
+		/// <summary>
+		/// Clicks the button of that text on the next modal dialog that has one, such as a
+		/// message box; the newest dialog first.
+		/// </summary>
+		public static void Answer(string button)
+		{
+			Timer timer = new Timer();
+			timer.Interval = 100;
+			timer.Tick += delegate
+			{
+				for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
+				{
+					Form open = Application.OpenForms[i];
+					if (open.Modal && open.Visible)
+						foreach (Control c in open.Controls)
+							if (c is Button && c.Text.Replace("&", "") == button)
+							{
+								timer.Stop();
+								((Button)c).PerformClick();
+								return;
+							}
+				}
+			};
+			timer.Start();
+		}
+
 		public static void SetMember(object target, string name, object value)
 		{
 			PropertyInfo property = target.GetType().GetProperty(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);

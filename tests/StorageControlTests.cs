@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Lansara.Security;
 using Lansara.Windows.Forms.ColdStorage;
@@ -60,28 +61,6 @@ namespace Lansara.Tests
 				if (item.Text == name)
 					return (IStorageElement)item.Tag;
 			return null;
-		}
-
-		/// <summary>
-		/// Answers the next modal dialog that has a button of that text, such as a message box.
-		/// </summary>
-		static void Answer(string button)
-		{
-			Timer timer = new Timer();
-			timer.Interval = 100;
-			timer.Tick += delegate
-			{
-				foreach (Form open in Application.OpenForms)
-					if (open.Modal && open.Visible)
-						foreach (Control c in open.Controls)
-							if (c is Button && c.Text.Replace("&", "") == button)
-							{
-								timer.Stop();
-								((Button)c).PerformClick();
-								return;
-							}
-			};
-			timer.Start();
 		}
 
 		string Upload(IStorageElement folder, string name, int size)
@@ -145,9 +124,47 @@ namespace Lansara.Tests
 			Assert.Null(Listed("b.txt"));
 			Assert.Equal(new[] { "Other" }, new[] { ((StorageElementNode)Child("Letters")).Node.Nodes[0].Text });
 
-			Answer("Yes");
+			Services.Answer("Yes");
 			Assert.True(Child("Other").Delete());
 			Assert.Null(Child("Other"));
+		}
+	}
+
+	public class StorageDialogTests
+	{
+		[Fact]
+		public void SelectStorageServiceAcceptsOnlyHttpAddresses()
+		{
+			SelectStorageServiceDlg dialog = new SelectStorageServiceDlg();
+			MethodInfo clickOK = typeof(SelectStorageServiceDlg).GetMethod("OnClickOK", BindingFlags.Instance | BindingFlags.NonPublic);
+			dialog.Show();
+
+			dialog.StorageServiceUrl = "ftp://storage.example/";
+			Services.Answer("OK");
+			clickOK.Invoke(dialog, new object[] { null, EventArgs.Empty });
+			Assert.Equal(DialogResult.None, dialog.DialogResult);
+
+			dialog.StorageServiceUrl = Services.Storage;
+			clickOK.Invoke(dialog, new object[] { null, EventArgs.Empty });
+			Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			dialog.Close();
+		}
+
+		[Fact]
+		public void RenameDialogStartsWithTheNameAndGivesTheNewOne()
+		{
+			RenameDialog dialog = new RenameDialog();
+			dialog.NewName = "old.txt";
+			string shown = null;
+			Services.AnswerDialog("RenameDialog", delegate(Form form)
+			{
+				shown = ((TextBox)form.Controls.Find("newNameTextBox", false)[0]).Text;
+				Services.SetMember(form, "newNameTextBox", "new.txt");
+			}, "okayButton");
+
+			Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+			Assert.Equal("old.txt", shown);
+			Assert.Equal("new.txt", dialog.NewName);
 		}
 	}
 }
