@@ -7,7 +7,6 @@ namespace Lansara.Windows.Forms.ColdStorage
 	/// Typed DataSet of the storage hierarchy that GetStorageHierarchy returns: Folder rows (the
 	/// root without ParentId) and File rows, related by Folder_File.
 	/// </summary>
-	[Serializable]
 	public class ColdStorageDataSet : DataSet
 	{
 		public ColdStorageDataSet()

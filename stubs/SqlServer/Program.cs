@@ -407,8 +407,6 @@ namespace SqlServerStandIn
 		{
 			if (value is short)
 				return (int)(short)value;
-			if (value is float || value is decimal)
-				return Convert.ToDouble(value);
 			return value;
 		}
 
@@ -420,10 +418,6 @@ namespace SqlServerStandIn
 				return 0xA5;
 			if (type == typeof(Guid))
 				return 0x24;
-			if (type == typeof(bool))
-				return 0x68;
-			if (type == typeof(double) || type == typeof(float) || type == typeof(decimal))
-				return 0x6D;
 			return 0xE7;
 		}
 
@@ -434,8 +428,6 @@ namespace SqlServerStandIn
 			{
 				case 0x26: w.Write((byte)(value is long ? 8 : 4)); break;
 				case 0x24: w.Write((byte)16); break;
-				case 0x68: w.Write((byte)1); break;
-				case 0x6D: w.Write((byte)8); break;
 				case 0xA5: w.Write((ushort)0xFFFF); break;
 				default: w.Write((ushort)0xFFFF); w.Write(Collation); break;
 			}
@@ -449,7 +441,7 @@ namespace SqlServerStandIn
 			{
 				if (value != null)
 					type = TdsType(value.GetType());
-				else if (type != 0x26 && type != 0x24 && type != 0xA5 && type != 0x68 && type != 0x6D)
+				else if (type != 0x26 && type != 0x24 && type != 0xA5)
 					type = 0xE7;
 				WriteTypeInfo(w, type, value);
 			}
@@ -473,16 +465,6 @@ namespace SqlServerStandIn
 					w.Write((byte)(value == null ? 0 : 16));
 					if (value != null)
 						w.Write(((Guid)value).ToByteArray());
-					break;
-				case 0x68:
-					w.Write((byte)(value == null ? 0 : 1));
-					if (value != null)
-						w.Write((bool)value ? (byte)1 : (byte)0);
-					break;
-				case 0x6D:
-					w.Write((byte)(value == null ? 0 : 8));
-					if (value != null)
-						w.Write((double)value);
 					break;
 				default:
 					byte[] data = value == null ? null : value as byte[] ?? Unicode(Convert.ToString(value));
@@ -513,8 +495,6 @@ namespace SqlServerStandIn
 			switch (p.Type)
 			{
 				case 0x26:
-				case 0x68:
-				case 0x6D:
 				case 0x24:
 				{
 					pos++;
@@ -526,16 +506,10 @@ namespace SqlServerStandIn
 						p.Value = null;
 					else if (p.Type == 0x24)
 						p.Value = new Guid(data);
-					else if (p.Type == 0x68)
-						p.Value = data[0] != 0;
-					else if (p.Type == 0x6D)
-						p.Value = length == 8 ? BitConverter.ToDouble(data, 0) : BitConverter.ToSingle(data, 0);
 					else if (length == 8)
 						p.Value = BitConverter.ToInt64(data, 0);
-					else if (length == 4)
-						p.Value = BitConverter.ToInt32(data, 0);
 					else
-						p.Value = length == 2 ? BitConverter.ToInt16(data, 0) : (int)data[0];
+						p.Value = BitConverter.ToInt32(data, 0);
 					break;
 				}
 				case 0xE7:
@@ -604,14 +578,10 @@ namespace SqlServerStandIn
 			{
 				case 0x26: parameter.NpgsqlDbType = value is long ? NpgsqlDbType.Bigint : NpgsqlDbType.Integer; break;
 				case 0x24: parameter.NpgsqlDbType = NpgsqlDbType.Uuid; break;
-				case 0x68: parameter.NpgsqlDbType = NpgsqlDbType.Boolean; break;
-				case 0x6D: parameter.NpgsqlDbType = NpgsqlDbType.Double; break;
 				case 0xA5:
 				case 0xAD: parameter.NpgsqlDbType = NpgsqlDbType.Bytea; break;
 				default: parameter.NpgsqlDbType = NpgsqlDbType.Text; break;
 			}
-			if (value is short)
-				value = (int)(short)value;
 			if (value is string && p.Type == 0xEF)
 				value = ((string)value).TrimEnd();
 			parameter.Value = value ?? DBNull.Value;
