@@ -71,7 +71,10 @@ namespace Lansara.Tests
 				Assert.Contains("LANSARA ColdStorage Service", new System.IO.StreamReader(signed.GetResponseStream()).ReadToEnd());
 			}
 			using (HttpWebResponse unsigned = Services.GetServiceName(request => { }))
+			{
 				Assert.Equal(HttpStatusCode.Unauthorized, unsigned.StatusCode);
+				Assert.Equal("Unauthorized Request.", new System.IO.StreamReader(unsigned.GetResponseStream()).ReadToEnd());
+			}
 			byte[] wrongKey = Guid.NewGuid().ToByteArray();
 			string wrongSign = Convert.ToBase64String(new MACTripleDES(wrongKey).ComputeHash(Encoding.UTF8.GetBytes(name)));
 			using (HttpWebResponse forged = Services.GetServiceName(request => request.Headers.Add("Authorization", wrongSign + name)))

@@ -39,7 +39,7 @@ namespace Lansara.Security.Account {
             else
                 e.Authenticate();
 
-            if (e.Context.User != null)
+            if (e.Principal != null)
                 e.Context.User = e.Principal;
         }
 
@@ -125,6 +125,7 @@ namespace Lansara.Security.Account {
             res.AppendHeader("WWW-Authenticate", "LansaraCustomAuthentication");
             res.Write("Unauthorized Request.");
             res.Flush();
+            HttpContext.Current.ApplicationInstance.CompleteRequest();
         }        
 
         private bool CheckCacheForUserInfo(Cache cache, string name, ref byte[] token, ref int languagePref, ref string emailAddress)
@@ -183,10 +184,15 @@ namespace Lansara.Security.Account {
                 reader.Close();
                 dataAccess.getAttributes.Connection.Close();
 
-                cache.Insert(name, new CachedUser(token, languagePref, emailAddress), null, DateTime.MaxValue, TimeSpan.FromMinutes(2));
+                if(token != null) {
+                    cache.Insert(name, new CachedUser(token, languagePref, emailAddress), null, DateTime.MaxValue, TimeSpan.FromMinutes(2));
 
-                retVal = true;
+                    retVal = true;
+                }
             } catch {}
+            finally {
+                dataAccess.getAttributes.Connection.Close();
+            }
 
             if(!retVal) {
                 token = null;
