@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Net;
+using System.Web.Services.Protocols;
 using System.Windows.Forms;
 using Lansara.Security;
 using Lansara.Windows.Forms.AdRotator.Lansara.AdService;
@@ -86,6 +87,9 @@ namespace Lansara.Tests
 			banners.ReportPrints(data);
 
 			Assert.Equal(1L, Query("select count(*) from clicks where username = @UserName and bannerid = 3", banners.User));
+			Assert.Equal(6L, Query("select sum(count) from prints where username = @UserName", banners.User));
+			data.Tables["BannerPrints"].Rows.Add(new object[] { 99, 1 });
+			Assert.Throws<SoapException>(() => banners.ReportPrints(data));
 			Assert.Equal(6L, Query("select sum(count) from prints where username = @UserName", banners.User));
 		}
 

@@ -79,6 +79,14 @@ namespace Lansara.Tests
 			string wrongSign = Convert.ToBase64String(new MACTripleDES(wrongKey).ComputeHash(Encoding.UTF8.GetBytes(name)));
 			using (HttpWebResponse forged = Services.GetServiceName(request => request.Headers.Add("Authorization", wrongSign + name)))
 				Assert.Equal(HttpStatusCode.Unauthorized, forged.StatusCode);
+			foreach (string method in new[] { Services.Ads + "/ActivateUser", Services.Storage + "/CreateStorage" })
+			{
+				WebRequest anonymous = WebRequest.Create(method);
+				anonymous.Method = "POST";
+				anonymous.ContentLength = 0;
+				WebException refused = Assert.Throws<WebException>(() => anonymous.GetResponse());
+				Assert.Equal(HttpStatusCode.InternalServerError, ((HttpWebResponse)refused.Response).StatusCode);
+			}
 		}
 	}
 }

@@ -140,7 +140,7 @@ namespace Lansara.AdService
 				PassportIdentity id = (PassportIdentity)User.Identity;
 				userName = id.Name;
 			}
-			//only for testing purposes.
+			// any other named identity; an anonymous caller is refused.
 			else
 			{
 				try
@@ -148,11 +148,11 @@ namespace Lansara.AdService
 					userName = this.User.Identity.Name;
 					
 					if(userName == "")
-						userName = "test storage";
+						throw new Exception("Invalid user");
 				}		
 				catch
 				{
-					userName = "test storage";
+					throw new Exception("Invalid user");
 				}	
 			}
 		}

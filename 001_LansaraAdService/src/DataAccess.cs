@@ -36,6 +36,7 @@ namespace Lansara.AdService
 			catch 
 			{
 				transaction.Rollback();
+				throw;
 			}
 			finally
 			{
@@ -167,6 +168,7 @@ namespace Lansara.AdService
 			catch 
 			{
 				transaction.Rollback();
+				throw;
 			}
 			finally 
 			{

@@ -254,11 +254,11 @@ namespace Lansara.ColdStorageService
 				{
 					userName = User.Identity.Name;
 					if( userName == "" )
-						userName = "test storage";
+						throw new Exception( "Invalid user" );
 				}
 				catch
 				{
-					userName = "test storage";
+					throw new Exception( "Invalid user" );
 				}
 			}
 		}
