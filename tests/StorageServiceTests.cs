@@ -126,6 +126,8 @@ namespace Lansara.Tests
 			storage.MoveFile(@"\Docs\c.txt", @"\");
 			storage.DeleteFile(@"\b.txt");
 			Assert.Equal(4, Fault(() => storage.DeleteFile(@"\b.txt")).ErrorCode);
+			int id;
+			Assert.Equal(4, Fault(() => storage.DownloadFile(@"\b.txt", out id)).ErrorCode);
 
 			Assert.Equal(new byte[] { 1, 2, 3 }, DownloadAll(storage, @"\Docs\b.txt"));
 			string hierarchy = Hierarchy(storage);

@@ -643,7 +643,7 @@ namespace Lansara.ColdStorageService
 				int chunkSize = Convert.ToInt32(ConfigurationSettings.AppSettings["ChunkSize"]);
 
 				// Calculate how many chunks required to store the file
-				int amt = fileSize / chunkSize + 1;
+				int amt = fileSize / chunkSize + (fileSize % chunkSize > 0 ? 1 : 0);
 
 				// Extract the user host
 				string host = Context.Request.UserHostAddress.ToString() ;

@@ -377,8 +377,9 @@ namespace Lansara.ColdStorageService
 
 				ds.ReadXml(reader);
 			
-				// The return value is read only after the whole XML result has been loaded into
-				// the DataSet.
+				// The return value is set only once the reader is closed, after the whole XML
+				// result has been loaded into the DataSet.
+				reader.Close();
 				errorCode = (int)command.Parameters["@RETURN_VALUE"].Value ;
 				
 				if (errorCode > 0 )
@@ -843,7 +844,13 @@ namespace Lansara.ColdStorageService
 			SqlDataReader reader = ExecuteReader(getFile);
 
 			// read data 
-			reader.Read();
+			// With no row the procedure returned an error code, which is set only once the
+			// reader is closed.
+			if (!reader.Read())
+			{
+				reader.Close();
+				throw FormatSoapException(userName, (int)getFile.Parameters["@RETURN_VALUE"].Value);
+			}
 			
 			object obj = reader["Id"];
 			fileId = (int)obj;
