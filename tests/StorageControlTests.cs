@@ -103,6 +103,9 @@ namespace Lansara.Tests
 			Environment.SetEnvironmentVariable("LANSARA_BROWSE_FOLDER", null);
 
 			Assert.Equal(File.ReadAllBytes(uploaded), File.ReadAllBytes(Path.Combine(target, "report.bin")));
+			new Lansara.Windows.Forms.ServiceProxy.ColdStorage.AuthenticatedService(login).DeleteFile(@"\Docs\report.bin");
+			Assert.False(Listed("report.bin").Download(target));
+			Assert.Empty(File.ReadAllBytes(Path.Combine(target, "report.bin")));
 		}
 
 		[Fact]
@@ -127,6 +130,7 @@ namespace Lansara.Tests
 			Services.Answer("Yes");
 			Assert.True(Child("Other").Delete());
 			Assert.Null(Child("Other"));
+			tree.ContextMenu.MenuItems[2].PerformClick();
 		}
 	}
 
@@ -143,9 +147,12 @@ namespace Lansara.Tests
 			Services.Answer("OK");
 			clickOK.Invoke(dialog, new object[] { null, EventArgs.Empty });
 			Assert.Equal(DialogResult.None, dialog.DialogResult);
+			dialog.StorageServiceUrl = "";
+			Services.Answer("OK");
+			clickOK.Invoke(dialog, new object[] { null, EventArgs.Empty });
 
 			dialog.StorageServiceUrl = Services.Storage;
-			clickOK.Invoke(dialog, new object[] { null, EventArgs.Empty });
+			((Button)dialog.AcceptButton).PerformClick();
 			Assert.Equal(DialogResult.OK, dialog.DialogResult);
 			dialog.Close();
 		}

@@ -99,7 +99,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 			// 
 			this.AcceptButton = this.OKButton;
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
-			this.CancelButton = this.button1;
+			this.CancelButton = this.button2;
 			this.CausesValidation = false;
 			this.ClientSize = new System.Drawing.Size(386, 130);
 			this.ControlBox = false;
@@ -154,6 +154,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 			{
 				MessageBox.Show(ex.Message);
 				DialogResult = DialogResult.None;
+				OKButton.Enabled = true;
 			}
 		}
 		private void FormValidating(object sender, System.ComponentModel.CancelEventArgs e)

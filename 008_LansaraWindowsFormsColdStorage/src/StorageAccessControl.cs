@@ -636,7 +636,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 			else
 				if (e.Data.GetDataPresent("FileDrop"))
 			{
-				// Only the result of the last dropped entry decides whether the view is refreshed.
+				// The view is refreshed when any dropped entry was uploaded.
 				string[] files = (string[])e.Data.GetData("FileDrop");
 				FileInfo file;
 				foreach (string file1 in files)
@@ -644,7 +644,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 					try
 					{
 						file = new FileInfo(file1);
-						refresh = FileSystemDrop(file, dropTarget);							
+						refresh |= FileSystemDrop(file, dropTarget);							
 					}
 					catch (Exception ex)
 					{
@@ -784,7 +784,8 @@ namespace Lansara.Windows.Forms.ColdStorage
 					else
 						keepChecking = false;
 				}
-				item.CreateFolder(folderName);
+				if (item.CreateFolder(folderName) == null)
+					item.ShowErrorDialog();
 				item.Refresh();
 			}
 		}
@@ -810,7 +811,10 @@ namespace Lansara.Windows.Forms.ColdStorage
 			IntPtr pidl = Shell32.SHBrowseForFolder(ref bi);
 			// A zero pidl means the user cancelled the dialog.
 			if (pidl == IntPtr.Zero)
+			{
+				Marshal.FreeHGlobal(pszBuffer);
 				return;
+			}
 			
 			//Allocate memory for the return value
 			IntPtr pszPath = Marshal.AllocHGlobal(256);
@@ -818,6 +822,9 @@ namespace Lansara.Windows.Forms.ColdStorage
 			Shell32.SHGetPathFromIDList(pidl, (IntPtr)pszPath);
 			//Convert the path to a string
 			string dir = Marshal.PtrToStringAnsi((IntPtr)pszPath);
+			Marshal.FreeHGlobal(pszPath);
+			Marshal.FreeHGlobal(pszBuffer);
+			Marshal.FreeCoTaskMem(pidl);
 
 			// Get the element
 			foreach (ListViewItem lvItem in listView1.SelectedItems)
@@ -961,6 +968,8 @@ namespace Lansara.Windows.Forms.ColdStorage
 
 		private void uploadFileMenuItem_Click(object sender, EventArgs e)
 		{
+			if (highlightedNode == null)
+				return;
 			IStorageElement destinationStorageElement = 
 				(IStorageElement)highlightedNode.Tag;
 			
@@ -973,7 +982,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 					try
 					{
 						file = new FileInfo(file1);
-						refresh = FileSystemDrop(file, destinationStorageElement);
+						refresh |= FileSystemDrop(file, destinationStorageElement);
 					}
 					catch (Exception ex)
 					{

@@ -383,11 +383,12 @@ namespace Lansara.Windows.Forms.ColdStorage
 		/// </summary>
 		public override bool Download(string destination)
 		{
+			FileStream fs = null;
 			try
 			{
 				// File.Create overwrites an existing local file, and runs before the service is
 				// asked for the download.
-				FileStream fs = File.Create (LocalPath (destination, Name()));
+				fs = File.Create (LocalPath (destination, Name()));
 				int count, downloadID;
 
 				// Packets are numbered 1 to maxPackets inclusive; zero packets leave an empty
@@ -407,6 +408,11 @@ namespace Lansara.Windows.Forms.ColdStorage
 			{
 				ReadSoapException (ex);
 				return false;
+			}
+			finally
+			{
+				if (fs != null)
+					fs.Close();
 			}
 		}
 		/// <summary>
