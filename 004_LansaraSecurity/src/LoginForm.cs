@@ -160,6 +160,7 @@ namespace Lansara.Security
 				this.DialogResult = DialogResult.OK;
 				this.Close();
 			}
+			createAccount.Dispose();
      
 		}
 
