@@ -61,7 +61,7 @@ namespace Lansara.Security.Account {
                 return;
 
             string userName = "";
-            int languasgePref = 1033;
+            int languagePref = 1033;
             string email = "";
             
             string authorization = context.Request.Headers["Authorization"];
@@ -75,9 +75,9 @@ namespace Lansara.Security.Account {
             try {
                 byte[] token = null;
 
-                bool shouldRetrieveFromDB = CheckCacheForUserInfo(context.Cache, userName, ref token, ref languasgePref, ref email);
+                bool shouldRetrieveFromDB = CheckCacheForUserInfo(context.Cache, userName, ref token, ref languagePref, ref email);
 
-                if(!shouldRetrieveFromDB && !RetrieveUserInfoFromDatabase(context.Cache, userName, ref token, ref languasgePref, ref email)) {
+                if(!shouldRetrieveFromDB && !RetrieveUserInfoFromDatabase(context.Cache, userName, ref token, ref languagePref, ref email)) {
                     WriteNotAuthorizedResponse(context.Response);
                     return;
                 }
@@ -95,7 +95,7 @@ namespace Lansara.Security.Account {
                     if (shouldRetrieveFromDB) {
                         shouldRetrieveFromDB = false;
 
-                        if(!RetrieveUserInfoFromDatabase(context.Cache, userName, ref token, ref languasgePref, ref email)) {
+                        if(!RetrieveUserInfoFromDatabase(context.Cache, userName, ref token, ref languagePref, ref email)) {
                             WriteNotAuthorizedResponse(context.Response);
                             return;
                         }
@@ -105,7 +105,7 @@ namespace Lansara.Security.Account {
                     }
                 }
 
-                OnAuthenticate(new CustomAuthenticationEvent(context, userName, languasgePref, email));
+                OnAuthenticate(new CustomAuthenticationEvent(context, userName, languagePref, email));
                 stream.Position = pos;
             } catch (Exception exc) {
                 if (exc is WebException) {

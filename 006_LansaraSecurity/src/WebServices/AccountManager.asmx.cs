@@ -108,8 +108,7 @@ namespace Lansara.Security.WebServices
 				int rc = (int)dataAccess.login.Parameters["@RETURN_VALUE"].Value;
 				if (rc != 0)
 					throw ClientError("Error:  " + rc.ToString(), rc);
-				Guid key2 = (Guid)dataAccess.login.Parameters["@Key"].Value;
-				key = key2.ToByteArray();
+				key = ((Guid)dataAccess.login.Parameters["@Key"].Value).ToByteArray();
 			}
 			finally
 			{
