@@ -164,14 +164,14 @@ namespace Lansara.AdService
 				AuthenticateUser(out userName);
 				Lansara.Security.Account.LansaraIdentity id = (Lansara.Security.Account.LansaraIdentity)User.Identity;	
 				languageId= Convert.ToInt32(id.GetProfileObject("Lang_Preference"));
-				email = Convert.ToString(id.GetProfileObject("PreferredEmail").ToString());
+				email = id.GetProfileObject("PreferredEmail").ToString();
 			}
 			// if the user is authenticated through passport
 			else if(this.User.Identity is PassportIdentity){
 				AuthenticateUser(out userName);
 				PassportIdentity id = (PassportIdentity)User.Identity;	
 				languageId= Convert.ToInt32(id.GetProfileObject("Lang_Preference"));
-				email = Convert.ToString(id.GetProfileObject("PreferredEmail").ToString());
+				email = id.GetProfileObject("PreferredEmail").ToString();
 			}
 			//only for testing purposes.
 			else

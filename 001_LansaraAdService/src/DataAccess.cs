@@ -204,13 +204,13 @@ namespace Lansara.AdService
 							
 							if (curSelected == 1)
 							{
-								insertCommand.Parameters["@UserName"].Value = userName;;
+								insertCommand.Parameters["@UserName"].Value = userName;
 								insertCommand.Parameters["@CategoryId"].Value = categoryId;
 								insertCommand.ExecuteNonQuery();
 							}
 							else
 							{
-								deleteCommand.Parameters["@UserName"].Value = userName;;
+								deleteCommand.Parameters["@UserName"].Value = userName;
 								deleteCommand.Parameters["@CategoryId"].Value = categoryId;
 								deleteCommand.ExecuteNonQuery();
 							}

@@ -274,13 +274,13 @@ namespace Lansara.ColdStorageService
 			{
 				LansaraIdentity id = (LansaraIdentity)User.Identity;
 				languageId = Convert.ToInt32( id.GetProfileObject("Lang_Preference") );
-				email = Convert.ToString( id.GetProfileObject("PreferredEmail").ToString() );
+				email = id.GetProfileObject("PreferredEmail").ToString();
 			}
 			else if( User.Identity is PassportIdentity )
 			{
 				PassportIdentity id = (PassportIdentity)User.Identity;
 				languageId = Convert.ToInt32( id.GetProfileObject("Lang_Preference") );
-				email = Convert.ToString( id.GetProfileObject("PreferredEmail").ToString() );
+				email = id.GetProfileObject("PreferredEmail").ToString();
 			}
 			else
 			{
