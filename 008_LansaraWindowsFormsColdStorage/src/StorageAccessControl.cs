@@ -325,7 +325,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 			if (e.Successful)
 			{
 				// The service address comes from the app settings under this fixed key.
-				string colStorageServiceUrl = 
+				string coldStorageServiceUrl = 
 					ConfigurationSettings.AppSettings
 					["Lansara.Windows.Forms.ColdStorage.Services.ColdStorageWebService"];
 				
@@ -335,7 +335,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 					// The client is given this control and the components container; the views are
 					// expected to be filled through it.
 					coldStorageService = 
-						new LansaraStorageClient(this, components, colStorageServiceUrl);
+						new LansaraStorageClient(this, components, coldStorageServiceUrl);
 				}
 				catch (Exception ex)
 				{
@@ -402,11 +402,11 @@ namespace Lansara.Windows.Forms.ColdStorage
 		/// </summary>
 		private void treeViewContextMenu_Popup(object sender, EventArgs e)
 		{
-			bool exitsNodes = (treeView1.Nodes.Count > 0);
-			newFolderTVMenuItem.Enabled = exitsNodes;
-			uploadFileTVMenuItem.Enabled = exitsNodes;
-			deleteTVMenuItem.Enabled = exitsNodes;
-			renameTVMenuItem.Enabled = exitsNodes;
+			bool nodesExist = (treeView1.Nodes.Count > 0);
+			newFolderTVMenuItem.Enabled = nodesExist;
+			uploadFileTVMenuItem.Enabled = nodesExist;
+			deleteTVMenuItem.Enabled = nodesExist;
+			renameTVMenuItem.Enabled = nodesExist;
 		}
 
 		private void listViewContextMenu_Popup(object sender, EventArgs e)
@@ -605,14 +605,14 @@ namespace Lansara.Windows.Forms.ColdStorage
 				if (dropTarget != item)
 				{
 					bool result = false;
-					if ((int)(e.Effect & DragDropEffects.Copy) != 0)
+					if ((e.Effect & DragDropEffects.Copy) != 0)
 					{
 						result = item.Copy(dropTarget);
 						
 						if (!result)
 							item.ShowErrorDialog();
 					}
-					else if ((int)(e.Effect & DragDropEffects.Move) != 0)
+					else if ((e.Effect & DragDropEffects.Move) != 0)
 					{
 						result = item.Move(dropTarget);
 						
@@ -639,11 +639,11 @@ namespace Lansara.Windows.Forms.ColdStorage
 				// The view is refreshed when any dropped entry was uploaded.
 				string[] files = (string[])e.Data.GetData("FileDrop");
 				FileInfo file;
-				foreach (string file1 in files)
+				foreach (string fileName in files)
 				{
 					try
 					{
-						file = new FileInfo(file1);
+						file = new FileInfo(fileName);
 						refresh |= FileSystemDrop(file, dropTarget);							
 					}
 					catch (Exception ex)
@@ -819,9 +819,9 @@ namespace Lansara.Windows.Forms.ColdStorage
 			//Allocate memory for the return value
 			IntPtr pszPath = Marshal.AllocHGlobal(256);
 			//Retrieve the path from the item id list
-			Shell32.SHGetPathFromIDList(pidl, (IntPtr)pszPath);
+			Shell32.SHGetPathFromIDList(pidl, pszPath);
 			//Convert the path to a string
-			string dir = Marshal.PtrToStringAnsi((IntPtr)pszPath);
+			string dir = Marshal.PtrToStringAnsi(pszPath);
 			Marshal.FreeHGlobal(pszPath);
 			Marshal.FreeHGlobal(pszBuffer);
 			Marshal.FreeCoTaskMem(pidl);
@@ -977,11 +977,11 @@ namespace Lansara.Windows.Forms.ColdStorage
 			{
 				bool refresh = false;
 				FileInfo file;
-				foreach (string file1 in SelectFilesDialog.FileNames)
+				foreach (string fileName in SelectFilesDialog.FileNames)
 				{
 					try
 					{
-						file = new FileInfo(file1);
+						file = new FileInfo(fileName);
 						refresh |= FileSystemDrop(file, destinationStorageElement);
 					}
 					catch (Exception ex)

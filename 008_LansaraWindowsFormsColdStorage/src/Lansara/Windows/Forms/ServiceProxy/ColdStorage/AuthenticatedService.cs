@@ -27,13 +27,13 @@ namespace Lansara.Windows.Forms.ServiceProxy.ColdStorage
 		{
 			// The cast holds for http and https addresses, where the base creates an
 			// HttpWebRequest; other schemes would throw InvalidCastException here.
-			System.Net.HttpWebRequest e = (System.Net.HttpWebRequest)base.GetWebRequest (uri); 
+			System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)base.GetWebRequest (uri); 
 
 			if (login != null)
 			{
-				login.AttachCredentials(e);
+				login.AttachCredentials(request);
 			}
-			return e;
+			return request;
 		}
 	}
 }
