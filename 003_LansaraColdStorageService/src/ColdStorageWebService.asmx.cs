@@ -186,7 +186,7 @@ namespace Lansara.ColdStorageService
 							case '|' :
 							case ':' : throw FormatError( InvalidCharactersError, new FormatException() ); 
 							case ' ' : break;
-							case '\\' : if( ( mode & NameValidationMode.AllowSlashes ) != 0 ) 
+							case '\\' : if( ( mode & NameValidationMode.AllowSlashes ) != NameValidationMode.Default ) 
 										{
 											if( lastChar == '\\' )
 												throw FormatError( NoDoubleSlashesError, new ArgumentException() );

@@ -98,8 +98,7 @@ namespace Lansara.Windows.Forms.ColdStorage
 				// add child nodes to listview
 				foreach (TreeNode n in node.Nodes)
 				{
-					// Subfolders use image index 0.
-					ListViewItem lvi = new ListViewItem (n.Text, 0);
+					ListViewItem lvi = new ListViewItem (n.Text, FileSystemImageList.FolderClosedIconIndex);
 					lvi.Tag = n.Tag;
 					lv.Items.Add (lvi);
 				}
