@@ -42,7 +42,7 @@ echo $! >"$run/sqlserver.pid"
 
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 --socket=tcp:127.0.0.1:9090 \
-	--applications="/account:$root/006_LansaraSecurity,/ads:$root/001_LansaraAdService,/storage:$root/003_LansaraColdStorageService" \
+	--applications="/account:$root/Lansara.Security.WebServices,/ads:$root/Lansara.AdService,/storage:$root/Lansara.ColdStorageService" \
 	>"$run/fastcgi.log" 2>&1 &
 echo $! >"$run/fastcgi.pid"
 

@@ -11,7 +11,7 @@ namespace Lansara.Tests
 		[Fact]
 		public void ExportsMsdnGifIntoResx()
 		{
-			string project = Path.Combine(Repo.Root, "009_BitmapResources");
+			string project = Path.Combine(Repo.Root, "BitmapResources");
 			string work = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			string run = Path.Combine(work, "bin", "Debug");
 			Directory.CreateDirectory(run);

@@ -1,6 +1,6 @@
 /*
  * STAND-IN for the Windows shell32.dll and User32.dll functions that the storage control
- * (008_LansaraWindowsFormsColdStorage) calls, for Linux under Mono. The build places it beside the
+ * (Lansara.Windows.Forms.ColdStorage) calls, for Linux under Mono. The build places it beside the
  * assembly as libshell32.so and libUser32.so, where Mono's DllImport finds it.
  * - SHGetFileInfo hands out a blank icon (16x16 with SHGFI_SMALLICON, else 32x32) made with
  *   libgdiplus, whose handle Icon.FromHandle accepts; DestroyIcon frees it.
