@@ -12,7 +12,7 @@ using Lansara.Windows.Forms.ColdStorage.Services;
 namespace Lansara.Windows.Forms.ColdStorage
 {
 	/// <summary>
-	/// StorageServiceElementNode. Base class for nodes in a windows.forms tree view used to represent the 
+	/// LansaraStorageElementNode. Base class for nodes in a windows.forms tree view used to represent the 
 	/// storage on a StorageService.
 	/// </summary>
 	public class LansaraStorageElementNode : StorageElementNode
