@@ -182,7 +182,6 @@ namespace Lansara.Security.Account {
                 }
 
                 reader.Close();
-                dataAccess.getAttributes.Connection.Close();
 
                 if(token != null) {
                     cache.Insert(name, new CachedUser(token, languagePref, emailAddress), null, DateTime.MaxValue, TimeSpan.FromMinutes(2));

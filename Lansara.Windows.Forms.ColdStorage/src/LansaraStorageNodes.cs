@@ -398,7 +398,6 @@ namespace Lansara.Windows.Forms.ColdStorage
 					byte[] bytes = service.Download (downloadID, i, out count);
 					fs.Write (bytes, 0, count);
 				}
-				fs.Close();
 				lastErrorCode = MethodSucceeded;
 
 				return true;
